@@ -1,0 +1,7 @@
+namespace lorvoFen.gui
+{
+    public interface IChild
+    {
+        IParentWindow ParentWindow { set; }
+    }
+}
