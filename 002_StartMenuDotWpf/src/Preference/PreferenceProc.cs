@@ -46,7 +46,7 @@ public class PreferenceProc {
   /// <param name="filePath">ファイル名</param>
   /// <returns>設定情報インスタンス</returns>
   public ConfigModel Load(String filePath) {
-    Logger.PrintPush(LogLevel.TRACE, "Load");
+    Logger.PrintPush(LogLevel.VERBOSE, "Load");
     try {
       XmlReader reader = new XmlReader();
       XmlNode configNode = reader.LoadFromFile(filePath);
@@ -96,7 +96,7 @@ public class PreferenceProc {
   }
 
   private CommonConfigModel LoadCommon(XmlNode node) {
-    Logger.PrintPush(LogLevel.TRACE, "LoadCommon");
+    Logger.PrintPush(LogLevel.VERBOSE, "LoadCommon");
     if(null != node) {
       CommonConfigModel model = new CommonConfigModel {
           EnableMultiInstance = 
@@ -149,7 +149,7 @@ public class PreferenceProc {
   }
 
   private List<WindowModel> LoadWindows(XmlNode node) {
-    Logger.PrintPush(LogLevel.TRACE, "LoadWindows");
+    Logger.PrintPush(LogLevel.VERBOSE, "LoadWindows");
     WindowModel jumperModel = null;
     WindowModel largeModel  = null;
     foreach(XmlNode windowNode in node.FindNodes("window")) {
@@ -166,7 +166,7 @@ public class PreferenceProc {
   }
 
   private WindowModel LoadWindow(XmlNode windowNode) {
-    Logger.PrintPush(LogLevel.TRACE, "LoadWindows");
+    Logger.PrintPush(LogLevel.VERBOSE, "LoadWindows");
     try {
       WindowModel windowModel = new WindowModel {
           Visible  = windowNode.FindNode("visible").BooleanValue, 
@@ -193,7 +193,7 @@ public class PreferenceProc {
   }
 
   private System.Collections.Generic.List<ItemModel> LoadItems(XmlNode itemsNode) {
-    Logger.PrintPush(LogLevel.TRACE, "LoadItems");
+    Logger.PrintPush(LogLevel.VERBOSE, "LoadItems");
     try {
       List<ItemModel> itemModels = new List<ItemModel>();
       foreach(XmlNode itemNode in itemsNode.FindNodes("item")) {
@@ -217,7 +217,7 @@ public class PreferenceProc {
   }
 
   private Dictionary<String, AccountModel> LoadAccounts(XmlNode node) {
-    Logger.PrintPush(LogLevel.TRACE, "LoadAccounts");
+    Logger.PrintPush(LogLevel.VERBOSE, "LoadAccounts");
     Dictionary<String, AccountModel> accountMap 
             = new Dictionary<String, AccountModel>();
     foreach(XmlNode accountNode in node.FindNodes("account")) {
@@ -229,7 +229,7 @@ public class PreferenceProc {
   }
 
   private AccountModel LoadAccount(XmlNode accountNode) {
-    Logger.PrintPush(LogLevel.TRACE, "LoadAccount");
+    Logger.PrintPush(LogLevel.VERBOSE, "LoadAccount");
     try {
       AccountModel account = new AccountModel {
           AccountID    = accountNode.Attributes["id"], 
@@ -249,7 +249,7 @@ public class PreferenceProc {
   }
 
   private Dictionary<String, RssModel> LoadRssFeeds(XmlNode node) {
-    Logger.PrintPush(LogLevel.TRACE, "LoadRssFeeds");
+    Logger.PrintPush(LogLevel.VERBOSE, "LoadRssFeeds");
     Dictionary<String, RssModel> rssMap 
             = new Dictionary<String, RssModel>();
     foreach(XmlNode rssNode in node.FindNodes("rss")) {
@@ -261,7 +261,7 @@ public class PreferenceProc {
   }
 
   private RssModel LoadRss(XmlNode rssNode) {
-    Logger.PrintPush(LogLevel.TRACE, "LoadRss");
+    Logger.PrintPush(LogLevel.VERBOSE, "LoadRss");
     try {
       RssModel rss = new RssModel {
           RssID = rssNode.Attributes["id"], 
@@ -287,7 +287,7 @@ public class PreferenceProc {
   /// <param name="config">設定情報インスタンス</param>
   /// <param name="filePath">保存ファイル名</param>
   public void Save(ConfigModel config, String filePath) {
-    Logger.PrintPush(LogLevel.TRACE, "Save");
+    Logger.PrintPush(LogLevel.VERBOSE, "Save");
     FileInfo saveFile = new FileInfo(filePath);
     try {
       saveFile.Directory.Create();
@@ -315,7 +315,7 @@ public class PreferenceProc {
   }
 
   private void SaveCommon(CommonConfigModel commonModel, System.Xml.XmlTextWriter writer) {
-    Logger.PrintPush(LogLevel.TRACE, "SaveCommon");
+    Logger.PrintPush(LogLevel.VERBOSE, "SaveCommon");
 
     writer.WriteStartElement("common");
     writer.WriteElementString("enableMultiInstance", commonModel.EnableMultiInstance.ToString());
@@ -340,7 +340,7 @@ public class PreferenceProc {
   }
 
   private void SaveWindows(System.Collections.Generic.List<WindowModel> windowModels, System.Xml.XmlTextWriter writer) {
-    Logger.PrintPush(LogLevel.TRACE, "SaveWindows");
+    Logger.PrintPush(LogLevel.VERBOSE, "SaveWindows");
 
     writer.WriteStartElement("windows");
     this.SaveWindow(windowModels[0], "small", writer);
@@ -350,7 +350,7 @@ public class PreferenceProc {
   }
 
   private void SaveWindow(WindowModel windowModel, string windowId, System.Xml.XmlTextWriter writer) {
-    Logger.PrintPush(LogLevel.TRACE, "SaveWindow");
+    Logger.PrintPush(LogLevel.VERBOSE, "SaveWindow");
 
     writer.WriteStartElement("window");
     writer.WriteAttributeString("name", windowId);
@@ -370,7 +370,7 @@ public class PreferenceProc {
   }
 
   private void SaveWindowItem(ItemModel item, System.Xml.XmlTextWriter writer) {
-    Logger.PrintPush(LogLevel.TRACE, "SaveWindowItem");
+    Logger.PrintPush(LogLevel.VERBOSE, "SaveWindowItem");
 
     writer.WriteStartElement("item");
     writer.WriteAttributeString("type", item.ItemType);
@@ -390,7 +390,7 @@ public class PreferenceProc {
   }
 
   private void SaveAccounts(Dictionary<string, AccountModel> accounts, System.Xml.XmlTextWriter writer) {
-    Logger.PrintPush(LogLevel.TRACE, "SaveAccounts");
+    Logger.PrintPush(LogLevel.VERBOSE, "SaveAccounts");
 
     writer.WriteStartElement("accounts");
     foreach(string accountId in accounts.Keys) {
@@ -401,7 +401,7 @@ public class PreferenceProc {
   }
 
   private void SaveAccount(AccountModel account, System.Xml.XmlTextWriter writer) {
-    Logger.PrintPush(LogLevel.TRACE, "SaveAccount");
+    Logger.PrintPush(LogLevel.VERBOSE, "SaveAccount");
 
     writer.WriteStartElement("account");
     writer.WriteAttributeString("id", account.AccountID);
@@ -416,7 +416,7 @@ public class PreferenceProc {
   }
 
   private void SaveNews(Dictionary<String, RssModel> rss, System.Xml.XmlTextWriter writer) {
-    Logger.PrintPush(LogLevel.TRACE, "SaveNews");
+    Logger.PrintPush(LogLevel.VERBOSE, "SaveNews");
 
     writer.WriteStartElement("news");
     foreach(String rssId in rss.Keys) {
@@ -427,7 +427,7 @@ public class PreferenceProc {
   }
 
   private void SaveRss(RssModel rssModel, System.Xml.XmlTextWriter writer) {
-    Logger.PrintPush(LogLevel.TRACE, "SaveRss");
+    Logger.PrintPush(LogLevel.VERBOSE, "SaveRss");
 
     writer.WriteStartElement("rss");
     writer.WriteAttributeString("id", rssModel.RssID);

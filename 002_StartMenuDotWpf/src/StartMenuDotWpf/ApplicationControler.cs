@@ -158,6 +158,7 @@ namespace StartMenuDotWPF
 			_config = new Configuration().Init(config);
 			_controllers = InitComponentControllers(config);
 			_customWindowStyle = InitializeResourceDictionary(_config);
+			LoadStartMenuItems();
 
 			CreateTimer();
 		}
@@ -176,13 +177,13 @@ namespace StartMenuDotWPF
 		{
 			_logger = LoggerFactory.CreateLogger("lorvoFen.log.ConsoleLogger");
 			_logger.ShowCurrentLine = true;
-			_logger.OutputLogLevel = new LogLevel[] { LogLevel.Fatal, LogLevel.Error, LogLevel.Warn, LogLevel.Info, LogLevel.Debug };
+			_logger.OutputLogLevel = new LogLevel[] { LogLevel.ERROR, LogLevel.WARN, LogLevel.INFO, LogLevel.DEBUG };
 		}
 
 		private XmlNode LoadConfiguration()
 		{
 			// アプリケーションの設定をロード
-			_logger.PrintPush(LogLevel.Debug, "Load Configuration");
+			_logger.PrintPush(LogLevel.DEBUG, "Load Configuration");
 			try
 			{
 				// XMLリーダをインスタンス化
@@ -196,7 +197,7 @@ namespace StartMenuDotWPF
 			{
 				if (e is FileNotFoundException || e is DirectoryNotFoundException)
 				{
-					_logger.Print(LogLevel.Warn, "アプリケーションの設定ファイルが存在しなかったのでデフォルト設定を使用する");
+					_logger.Print(LogLevel.WARN, "アプリケーションの設定ファイルが存在しなかったのでデフォルト設定を使用する");
 					return null;
 				}
 				else
@@ -215,7 +216,7 @@ namespace StartMenuDotWPF
 
 		private ResourceDictionary InitializeResourceDictionary(Configuration config)
 		{
-			_logger.PrintPush(LogLevel.Debug, "Initialize Resource Dictionaries");
+			_logger.PrintPush(LogLevel.DEBUG, "Initialize Resource Dictionaries");
 			ResourceDictionary ret =  new ResourceDictionary();
 			ret.Add("Window_BackgroundColor", new SolidColorBrush(config.BackgroundColor));
 
@@ -308,7 +309,7 @@ namespace StartMenuDotWPF
 		/// </summary>
 		public void Dispose()
 		{
-			_logger.PrintPush(LogLevel.Debug, "Dispose Application Controler.");
+			_logger.PrintPush(LogLevel.DEBUG, "Dispose Application Controler.");
 
 			// アプリケーションの設定を保存する
 			if (ApplicationConfig.SaveWhenFinish)
@@ -340,6 +341,7 @@ namespace StartMenuDotWPF
 			// 新しい設定を読み込む
 			XmlNode configNode = LoadConfiguration();
 			_config = new Configuration().Init(configNode);
+			LoadStartMenuItems();
 
 			// コンポーネントをリロード
 			_controllers = InitComponentControllers(configNode);
@@ -360,7 +362,7 @@ namespace StartMenuDotWPF
 
 		private List<Control> CreateCommonMenuItems()
 		{
-			_logger.PrintPush(LogLevel.Debug, "CreateCommonMenuItems.");
+			_logger.PrintPush(LogLevel.DEBUG, "CreateCommonMenuItems.");
 
 			// Create FloatingButtons
 			List<Control> ret = new List<Control>();
@@ -564,7 +566,7 @@ namespace StartMenuDotWPF
 		/// </summary>
 		public void ShowMenu(int x, int y, string extendedMenuLabel, List<Control> extendedMenuItem)
 		{
-			_logger.PrintPush(LogLevel.Debug, "ShowMenu");
+			_logger.PrintPush(LogLevel.DEBUG, "ShowMenu");
 
 			// インスタンス生成
 			_menuWindow = new MenuWindow();

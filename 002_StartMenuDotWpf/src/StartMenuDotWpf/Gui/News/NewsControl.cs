@@ -135,7 +135,7 @@ namespace StartMenuDotWPF.Gui.News
 
             Dictionary<string, NewsFeedInfo> result = new Dictionary<string, NewsFeedInfo>();
 
-            List<XmlNode> newsNodes = node.FindNodes(new string[] { NewsControl.TYPE_ID, "rss" });
+            List<XmlNode> newsNodes = (node == null) ? null : node.FindNodes(new string[] { NewsControl.TYPE_ID, "rss" });
             if (newsNodes == null)
             {
                 return result;

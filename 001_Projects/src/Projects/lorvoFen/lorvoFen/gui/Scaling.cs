@@ -15,7 +15,7 @@ namespace lorvoFen.gui {
         /// <param name="sourcePos">Convert point</param>
         /// <param name="toWin32">true:Independent pixels to desktop pixels/false:Desktop pixels to independent pixels</param>
         /// <returns>Point on the desktop</returns>
-        public static System.Drawing.Point GetScaledPoint(Visual visual, System.Drawing.Point sourcePos, bool toWin32) {
+        public static System.Drawing.Point GetScaledPoint(Visual visual, System.Drawing.Point sourcePos, bool toWin32 = false) {
             var source = PresentationSource.FromVisual(visual);
             var factor = (source != null && source.CompositionTarget != null)
                              ? new PointF((float)source.CompositionTarget.TransformToDevice.M11, (float)source.CompositionTarget.TransformToDevice.M22)

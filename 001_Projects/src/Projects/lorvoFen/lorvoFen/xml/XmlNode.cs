@@ -61,7 +61,7 @@ namespace lorvoFen.xml {
             Text = string.Empty;
         }
 
-        public XmlNode FindNode(string[] keys) {
+        public XmlNode FindNode(params string[] keys) {
             if (keys.Length == 1) {
                 return FindNode(keys[0]);
             }
@@ -84,7 +84,7 @@ namespace lorvoFen.xml {
             return null;
         }
 
-        public List<XmlNode> FindNodes(string[] keys) {
+        public List<XmlNode> FindNodes(params string[] keys) {
             if (keys.Length == 1) {
                 return FindNodes(keys[0]);
             }

@@ -217,7 +217,7 @@ namespace StartMenuDotWPF.Gui.Mail
         {
             Dictionary<string, MailAccountInfo> accounts = new Dictionary<string, MailAccountInfo>();
 
-            List<XmlNode> setting = node.FindNodes(new string[] { "accounts", "account" });
+            List<XmlNode> setting = (node == null) ? null : node.FindNodes(new string[] { "accounts", "account" });
             if (setting == null)
             {
                 return accounts;

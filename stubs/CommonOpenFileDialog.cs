@@ -1,0 +1,35 @@
+// Stand-in for Microsoft.WindowsAPICodePack.Dialogs (the Windows API Code Pack), which no package
+// registry serves: just what PreferencesWindowViewModel.ShowBrowseBasepathDialog uses. The folder
+// picking is handed to WinForms' FolderBrowserDialog.
+using System.Windows.Forms;
+
+namespace Microsoft.WindowsAPICodePack.Dialogs
+{
+    public enum CommonFileDialogResult
+    {
+        None,
+        Ok,
+        Cancel
+    }
+
+    public class CommonOpenFileDialog
+    {
+        public bool EnsureReadOnly { get; set; }
+        public bool IsFolderPicker { get; set; }
+        public bool AllowNonFileSystemItems { get; set; }
+        public string FileName { get; private set; }
+
+        public CommonFileDialogResult ShowDialog()
+        {
+            using (FolderBrowserDialog dialog = new FolderBrowserDialog())
+            {
+                if (dialog.ShowDialog() != DialogResult.OK)
+                {
+                    return CommonFileDialogResult.Cancel;
+                }
+                FileName = dialog.SelectedPath;
+                return CommonFileDialogResult.Ok;
+            }
+        }
+    }
+}
