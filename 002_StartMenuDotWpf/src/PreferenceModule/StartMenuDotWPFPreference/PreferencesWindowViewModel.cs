@@ -151,7 +151,7 @@ namespace StartMenuDotWPF.Gui.Preference
         {
             get
             {
-                return true;
+                return _configuration.Common.MouseHook;
             }
             set
             {

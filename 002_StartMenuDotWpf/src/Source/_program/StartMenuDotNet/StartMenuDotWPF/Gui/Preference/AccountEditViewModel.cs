@@ -15,7 +15,7 @@ namespace StartMenuDotWPF.Gui.Preference
     public class AccountEditViewModel : ViewModelBase
     {
         #region 定数 (private)
-        private readonly string PROPERTYNAME_ACCOUNT_ID       = "AccountId";
+        private readonly string PROPERTYNAME_ACCOUNT_ID       = "AccountID";
         private readonly string PROPERTYNAME_ACCOUNT_NAME     = "AccountName";
         private readonly string PROPERTYNAME_ACCOUNT_HOST     = "Host";
         private readonly string PROPERTYNAME_ACCOUNT_USER     = "User";
