@@ -7,6 +7,22 @@ namespace StartMenuDotWpf.Tests
 {
     public class LoggingTests
     {
+        private static string CaptureConsole(Action action)
+        {
+            TextWriter original = Console.Out;
+            StringWriter writer = new StringWriter();
+            Console.SetOut(writer);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(original);
+            }
+            return writer.ToString();
+        }
+
         [Fact]
         public void ConsoleLoggerWritesAllowedLevelAndDropsOthers()
         {
@@ -22,20 +38,45 @@ namespace StartMenuDotWpf.Tests
             Assert.DoesNotContain("hidden line", output);
         }
 
-        private static string CaptureConsole(Action action)
+        [Fact]
+        public void LocalLogLevelOverridesUntilPopped()
         {
-            TextWriter original = Console.Out;
-            StringWriter writer = new StringWriter();
-            Console.SetOut(writer);
-            try
+            ILogger logger = LoggerFactory.CreateLogger(LoggerName.ConsoleLogger);
+            logger.OutputLogLevel = new[] { LogLevel.ERROR };
+            string output = CaptureConsole(() =>
             {
-                action();
-            }
-            finally
+                logger.PushLocalLogLevel(new[] { LogLevel.DEBUG });
+                logger.Print(LogLevel.DEBUG, "local debug");
+                logger.Print(LogLevel.ERROR, "local error");
+                logger.PopLocalLogLevel();
+                logger.Print(LogLevel.DEBUG, "global debug");
+                logger.Print(LogLevel.ERROR, "global error");
+            });
+            Assert.Contains("local debug", output);
+            Assert.DoesNotContain("local error", output);
+            Assert.DoesNotContain("global debug", output);
+            Assert.Contains("global error", output);
+        }
+
+        [Fact]
+        public void PrintPushAndPopWriteStartAndEndLines()
+        {
+            ILogger logger = LoggerFactory.CreateLogger(LoggerName.ConsoleLogger);
+            logger.OutputLogLevel = new[] { LogLevel.INFO };
+            string[] lines = CaptureConsole(() =>
             {
-                Console.SetOut(original);
-            }
-            return writer.ToString();
+                logger.PrintPush(LogLevel.INFO, "job");
+                logger.PrintPop();
+            }).Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(2, lines.Length);
+            Assert.EndsWith(LoggerPrefix.StartPrefix + "job", lines[0]);
+            Assert.EndsWith(LoggerPrefix.EndPrefix + "job", lines[1]);
+        }
+
+        [Fact]
+        public void UnknownLoggerNameThrows()
+        {
+            Assert.Throws<ArgumentException>(() => LoggerFactory.CreateLogger("lorvoFen.log.NoSuchLogger"));
         }
     }
 }

@@ -1,5 +1,9 @@
 using System.Runtime.CompilerServices;
 using System.Text;
+using Xunit;
+
+// The logging tests redirect the console, which is shared by the whole process.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace StartMenuDotWpf.Tests
 {
