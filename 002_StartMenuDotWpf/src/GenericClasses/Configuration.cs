@@ -30,6 +30,8 @@ namespace StartMenuDotWPF
         private string _startMenuBasePath;
         private Size _menuSize;
         private Color _backgroundColor;
+        private XmlNode _accountsNode = new XmlNode { Name = "accounts" };
+        private XmlNode _newsNode = new XmlNode { Name = "news" };
 
         public Configuration()
         {
@@ -78,6 +80,9 @@ namespace StartMenuDotWPF
                 LoadCommonSettings(configFile);
                 // ウィンドウ設定読み込み
                 LoadWindowSettings(configFile);
+                // アカウント・ニュース設定は保存用に保持
+                _accountsNode = configFile.FindNode("accounts") ?? _accountsNode;
+                _newsNode = configFile.FindNode("news") ?? _newsNode;
             }
             return this;
         }
@@ -276,6 +281,9 @@ namespace StartMenuDotWPF
                 SaveWindowSettings(sw, "small", Windows[WINDOW_INDEX_SMALL]);
                 SaveWindowSettings(sw, "large", Windows[WINDOW_INDEX_LARGE]);
                 sw.WriteEndElement();
+                // - アカウント・ニュース設定（読み込んだまま書き戻す）
+                SaveXmlNode(sw, _accountsNode);
+                SaveXmlNode(sw, _newsNode);
                 // ノード閉じる
                 sw.WriteEndElement();
                 // ドキュメント終わり
@@ -298,6 +306,26 @@ namespace StartMenuDotWPF
             writer.WriteElementString("x", wnd.Location.X.ToString());
             writer.WriteElementString("y", wnd.Location.Y.ToString());
             writer.WriteEndElement();
+            writer.WriteStartElement("items");
+            foreach (XmlNode item in wnd.Items)
+            {
+                SaveXmlNode(writer, item);
+            }
+            writer.WriteEndElement();
+            writer.WriteEndElement();
+        }
+        private void SaveXmlNode(XmlTextWriter writer, XmlNode node)
+        {
+            writer.WriteStartElement(node.Name);
+            foreach (KeyValuePair<string, string> attr in node.Attributes)
+            {
+                writer.WriteAttributeString(attr.Key, attr.Value);
+            }
+            writer.WriteString(node.Text);
+            foreach (XmlNode child in node.Children)
+            {
+                SaveXmlNode(writer, child);
+            }
             writer.WriteEndElement();
         }
         private void SaveMailSettings(XmlTextWriter writer, string id, MailAccount account)

@@ -49,6 +49,7 @@ namespace StartMenuDotWPF.Gui.Preference {
       set {
         _rssFeed.RssID = value;
         RaisePropertyChanged( PROPERTY_FEED_ID );
+        RaisePropertyChanged( PROPERTY_VALID_SAVE );
       }
     }
     public string                                         Title {
@@ -58,6 +59,7 @@ namespace StartMenuDotWPF.Gui.Preference {
       set {
         _rssFeed.Title = value;
         RaisePropertyChanged( PROPERTY_TITLE );
+        RaisePropertyChanged( PROPERTY_VALID_SAVE );
       }
     }
     public string                                         URL {
@@ -67,6 +69,7 @@ namespace StartMenuDotWPF.Gui.Preference {
       set {
         _rssFeed.Url = value;
         RaisePropertyChanged( PROPERTY_URL );
+        RaisePropertyChanged( PROPERTY_VALID_SAVE );
       }
     }
     public List<int>                                      SelectedRefreshHours {
