@@ -16,6 +16,8 @@ namespace StartMenuDotWpf.Tests
             return new MailAccount("account01", "Home", "127.0.0.1", "me", "secret", port, 600);
         }
 
+        private const string FoldedSubject = "=?iso-2022-jp?B?GyRCJUYlORsoQg==?=\r\n =?iso-2022-jp?B?GyRCJUgbKEI=?=";
+
         private static MailCheckResult Check(MailAccount account)
         {
             TaskCompletionSource<MailCheckResult> done = new TaskCompletionSource<MailCheckResult>();
@@ -29,13 +31,14 @@ namespace StartMenuDotWpf.Tests
         {
             using Pop3TestServer server = new Pop3TestServer();
             server.Messages.Add(new Pop3TestServer.Message("uid-1", "Alice <alice@example.com>", "Hello"));
-            server.Messages.Add(new Pop3TestServer.Message("uid-2", "Bob <bob@example.com>", "Lunch"));
+            // a long subject folds onto a second line as a second encoded word: "テス" + "ト"
+            server.Messages.Add(new Pop3TestServer.Message("uid-2", "Bob <bob@example.com>", FoldedSubject));
             MailAccount account = Account(server.Port);
 
             Assert.Equal(MailCheckResult.SUCCEEDED, Check(account));
             Assert.Equal(new[] { "uid-1", "uid-2" }, account.mails.Select(m => m.uidl));
             Assert.Equal(new[] { "Alice <alice@example.com>", "Bob <bob@example.com>" }, account.mails.Select(m => m.sender));
-            Assert.Equal(new[] { "Hello", "Lunch" }, account.mails.Select(m => m.subject));
+            Assert.Equal(new[] { "Hello", "テスト" }, account.mails.Select(m => m.subject));
             Assert.All(account.mails, m => Assert.True(m.newMail));
 
             server.Messages.Add(new Pop3TestServer.Message("uid-3", "Carol <carol@example.com>", "Report"));
@@ -71,8 +74,7 @@ namespace StartMenuDotWpf.Tests
         {
             using (Pop3TestServer server = new Pop3TestServer())
             {
-                // "テスト" in iso-2022-jp, base64 encoded as a mail header carries it
-                server.Messages.Add(new Pop3TestServer.Message("uid-1", "Alice <alice@example.com>", "=?iso-2022-jp?B?GyRCJUYlOSVIGyhC?="));
+                server.Messages.Add(new Pop3TestServer.Message("uid-1", "Alice <alice@example.com>", FoldedSubject));
                 MailAccount received = RunThreadProc(Account(server.Port));
 
                 Assert.NotNull(received);

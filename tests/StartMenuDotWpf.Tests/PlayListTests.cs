@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using StartMenuDotWPF.Gui.Wmp;
 using Xunit;
 
@@ -40,6 +41,27 @@ namespace StartMenuDotWpf.Tests
             }
             finally
             {
+                dir.Delete(true);
+            }
+        }
+
+        [Fact]
+        public void LoadPlayListsEndsWhenTheMusicFolderCannotBeRead()
+        {
+            // on Linux the music folder is $HOME/Music; a home without one makes the scan fail
+            string home = Environment.GetEnvironmentVariable("HOME");
+            DirectoryInfo dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "home-" + Guid.NewGuid().ToString("N")));
+            Environment.SetEnvironmentVariable("HOME", dir.FullName);
+            try
+            {
+                TaskCompletionSource<int> done = new TaskCompletionSource<int>();
+                PlayListProc.LoadPlayLists(TaskScheduler.Default, playLists => done.TrySetResult(playLists.Count));
+                Assert.True(done.Task.Wait(TimeSpan.FromSeconds(15)), "the play list scan did not end");
+                Assert.Equal(0, done.Task.Result);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOME", home);
                 dir.Delete(true);
             }
         }

@@ -22,7 +22,7 @@ namespace StartMenuDotWPF
         public List<WindowStartup> Windows;
         public string ConfigFilePath { get { return _configFilePath; } }
 
-        private string _configFilePath = null;
+        private string _configFilePath = ConfigFileFullPath;
         private bool _enableMultiInstance;
         private bool _saveWhenFinish;
         private bool _mouseHook;
@@ -113,6 +113,8 @@ namespace StartMenuDotWPF
                 newWindows.Add((WindowStartup)wnd.Clone());
             }
             cfg.Windows = newWindows;
+            cfg._accountsNode = _accountsNode;
+            cfg._newsNode = _newsNode;
             return cfg;
         }
 

@@ -393,7 +393,8 @@ namespace StartMenuDotWPF.Gui.Mail
                 return new string[] { };
             }
 
-            return response.Split(NEWLINE, StringSplitOptions.RemoveEmptyEntries);
+            // 折り返されたヘッダは1行に戻す
+            return response.Replace("\r\n ", " ").Replace("\r\n\t", "\t").Split(NEWLINE, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>
@@ -401,7 +402,7 @@ namespace StartMenuDotWPF.Gui.Mail
         /// </summary>
         /// <param name="headers">ヘッダ群。</param>
         /// <param name="headerName">見つける行。</param>
-        /// <returns>見つかった行。無かった場合はnull。</returns>
+        /// <returns>見つかった行（エンコード語は復号済み）。無かった場合はnull。</returns>
         private static string FindHeader(string headerName, string[] headers)
         {
             string findTarget = headerName + ":";
@@ -410,7 +411,7 @@ namespace StartMenuDotWPF.Gui.Mail
             {
                 if (line.Trim().ToLower().StartsWith(findTarget))
                 {
-                    return line.Trim().Substring(findTarget.Length).Trim();
+                    return MailChecker.Base64ToString(line.Trim().Substring(findTarget.Length).Trim());
                 }
             }
 

@@ -50,7 +50,7 @@ namespace StartMenuDotWPF.Gui.News
             set
             {
                 _publishDate = value;
-                lblPubDate.Content = value.ToString("yyyy/MM/dd hh:mm");
+                lblPubDate.Content = value.ToString("yyyy/MM/dd HH:mm");
             }
         }
 

@@ -36,7 +36,7 @@ namespace StartMenuDotWPF.Gui.Wmp
                         }
                     }
                     return playLists;
-                }, CancellationToken.None, TaskCreationOptions.None, taskScheduler).ContinueWith(result => endAction(result.Result));
+                }, CancellationToken.None, TaskCreationOptions.None, taskScheduler).ContinueWith(result => endAction(result.Exception == null ? result.Result : new List<PlayList>()));
         }
 
         /// <summary>

@@ -446,6 +446,10 @@ namespace StartMenuDotWPF.Gui.News
                 {
                     info.small = null;
                 }
+                else
+                {
+                    continue;
+                }
 
                 if (info.large == null && info.small == null)
                 {

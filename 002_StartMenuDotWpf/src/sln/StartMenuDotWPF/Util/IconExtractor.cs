@@ -18,6 +18,9 @@ namespace StartMenuDotWPF
         public static extern IntPtr ImageList_GetIcon(IntPtr himl, int i, int flags);
         public const uint SHGFI_SYSICONINDEX = 0x00004000; // get system icon index 
 
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         [DllImport("shell32.dll", CharSet = CharSet.Auto)]
         private static extern IntPtr SHGetFileInfo(string pszPath,
                                                uint dwFileAttributes,
@@ -68,6 +71,8 @@ namespace StartMenuDotWPF
                     ImageSource ret = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(
                         shfi.hIcon, System.Windows.Int32Rect.Empty,
                         System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    // シェルが返したアイコンはコピー済みなので破棄する
+                    DestroyIcon(shfi.hIcon);
                     // 以降の操作を不可にし、スレッド パフォーマンスを向上
                     ret.Freeze();
 

@@ -200,7 +200,9 @@ namespace StartMenuDotWPF.Gui.Mail
             }
             
             ret.Append(decoded);
-            ret.Append(src.Substring(startIndex));
+            // 続くエンコード語も復号する（エンコード語の間の空白は除く）
+            string rest = src.Substring(startIndex);
+            ret.Append(Base64ToString(rest.TrimStart().ToLower().StartsWith(BASE64_START) ? rest.TrimStart() : rest));
 
             return ret.ToString();
         }
@@ -238,7 +240,8 @@ namespace StartMenuDotWPF.Gui.Mail
                     throw new Exception();
                 }
 
-                string[] splittedBuf = SepalateToMultiLine(recvBuf);
+                // 折り返されたヘッダは1行に戻す
+                string[] splittedBuf = SepalateToMultiLine(recvBuf.Replace("\r\n ", " ").Replace("\r\n\t", "\t"));
                 for (int j = 0; j < splittedBuf.Length; j++)
                 {
                     if (splittedBuf[j].ToLower().StartsWith("from:"))

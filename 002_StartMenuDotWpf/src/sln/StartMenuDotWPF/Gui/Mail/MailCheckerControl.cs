@@ -182,6 +182,10 @@ namespace StartMenuDotWPF.Gui.Mail
                 {
                     info.small = null;
                 }
+                else
+                {
+                    continue;
+                }
 
                 // 誰からも参照されなくなったアカウントは削除対象
                 if (info.large == null && info.small == null)

@@ -34,12 +34,15 @@ namespace StartMenuDotWPF.Gui.Preference
             RssFeedEditViewModel vm = this.DataContext as RssFeedEditViewModel;
             if (vm != null)
             {
+                // 消去で選択変更が起きて上書きされる前に、選択を控えておく
+                List<int> selected = vm.SelectedRefreshHours;
                 lstRefreshHour.SelectedItems.Clear();
+                lstRefreshHour.Items.Clear();
                 foreach (string src in vm.RefreshHours)
                 {
                     lstRefreshHour.Items.Add(src);
                 }
-                foreach (int idx in vm.SelectedRefreshHours)
+                foreach (int idx in selected)
                 {
                     if (idx < lstRefreshHour.Items.Count)
                     {
