@@ -91,7 +91,7 @@ namespace StartMenuDotWPF
 		public static ApplicationControler Instance { get { return _instance; } }
 
 		/// <summary>
-		/// CLUtilが提供するILoggerのインスタンスを取得します
+		/// lorvoFenが提供するILoggerのインスタンスを取得します
 		/// </summary>
 		/// <remarks>
 		/// ログ出力には、このプロパティを通じてこのクラスが保持するILoggerのインスタンスを使用します。

@@ -341,9 +341,9 @@ namespace StartMenuDotWPF
                 ListBox listBox = (ListBox)sender;
                 if( listBox.SelectedIndex < 0 )
                     return;
-                MenuItemButton menuItme = listBox.Items[listBox.SelectedIndex] as MenuItemButton;
-                if( menuItme != null )
-                    menuItme.Select();
+                MenuItemButton menuItem = listBox.Items[listBox.SelectedIndex] as MenuItemButton;
+                if( menuItem != null )
+                    menuItem.Select();
             }
         }
         #endregion

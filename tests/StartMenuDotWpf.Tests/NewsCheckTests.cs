@@ -75,13 +75,13 @@ namespace StartMenuDotWpf.Tests
             NewsArticle first = news.Articles[0];
             Assert.Equal("First", first.Title);
             Assert.Equal("http://news.example/first", first.LinkUrl);
-            Assert.Equal("urn:news:first", first.ParmaLink);
+            Assert.Equal("urn:news:first", first.PermaLink);
             Assert.Equal("<b>Bold</b> start", first.Description);
             Assert.Equal(new DateTime(2003, 6, 10, 4, 0, 0, DateTimeKind.Utc), first.PublishDate.ToUniversalTime());
 
             NewsArticle second = news.Articles[1];
             Assert.Equal("Second", second.Title);
-            Assert.Equal("http://news.example/second", second.ParmaLink);
+            Assert.Equal("http://news.example/second", second.PermaLink);
             Assert.Equal("Plain text", second.Description);
             Assert.Equal(new DateTime(2003, 6, 11, 5, 30, 0, DateTimeKind.Utc), second.PublishDate.ToUniversalTime());
         }

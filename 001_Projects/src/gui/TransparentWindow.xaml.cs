@@ -39,7 +39,7 @@ namespace lorvoFen.gui
                 this.btnWindowMaximizeButton.Visibility = enableResize;
                 this.btnWindowMinimizeButton.Visibility = enableResize;
 
-                this.bResizeHangle.Visibility = value && this.ShowResizeHandle ? Visibility.Visible : Visibility.Collapsed;
+                this.bResizeHandle.Visibility = value && this.ShowResizeHandle ? Visibility.Visible : Visibility.Collapsed;
                 this.setResizableCursor(value);
             }
         }
@@ -48,7 +48,7 @@ namespace lorvoFen.gui
         {
             get { return _showResizeHandle; }
             set { this._showResizeHandle = value;
-            this.bResizeHangle.Visibility = value && this.Resizable ? Visibility.Visible : Visibility.Collapsed;
+            this.bResizeHandle.Visibility = value && this.Resizable ? Visibility.Visible : Visibility.Collapsed;
             }
         }
         public new string Title {
@@ -242,8 +242,8 @@ namespace lorvoFen.gui
                 { this.resizeLD, ResizeDirection.LeftDown },
                 { this.resizeD,  ResizeDirection.Down },
                 { this.resizeRD, ResizeDirection.RightDown },
-                { this.bResizeHangle, ResizeDirection.RightDown },
-                { this.lblResizeHangle,  ResizeDirection.RightDown }
+                { this.bResizeHandle, ResizeDirection.RightDown },
+                { this.lblResizeHandle,  ResizeDirection.RightDown }
             };
 
             this.setResizableCursor(this.Resizable);

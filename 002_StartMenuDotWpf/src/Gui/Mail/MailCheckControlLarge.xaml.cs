@@ -28,9 +28,9 @@ namespace StartMenuDotWPF.Gui.Mail
                         );
                 }));
 
-                lblMailICon.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
+                lblMailIcon.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                 {
-                    lblMailICon.Content = (value > 0 ? MailCheckerControl.ICON_MAILED : MailCheckerControl.ICON_NOMAIL);
+                    lblMailIcon.Content = (value > 0 ? MailCheckerControl.ICON_MAILED : MailCheckerControl.ICON_NOMAIL);
                 }));
             }
         }

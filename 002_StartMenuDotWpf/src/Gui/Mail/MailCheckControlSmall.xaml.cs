@@ -18,9 +18,9 @@ namespace StartMenuDotWPF.Gui.Mail
                     lblMailCount.Content = (value < 0 ? "receive failed." : value.ToString());
                 }));
 
-                lblMailICon.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
+                lblMailIcon.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                 {
-                    lblMailICon.Content = (value > 0 ? MailCheckerControl.ICON_MAILED : MailCheckerControl.ICON_NOMAIL);
+                    lblMailIcon.Content = (value > 0 ? MailCheckerControl.ICON_MAILED : MailCheckerControl.ICON_NOMAIL);
                 }));
             }
         }

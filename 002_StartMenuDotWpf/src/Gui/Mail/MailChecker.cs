@@ -159,7 +159,7 @@ namespace StartMenuDotWPF.Gui.Mail
             }
         }
 
-        private static string[] SepalateToMultiLine(string src)
+        private static string[] SeparateToMultiLine(string src)
         {
             char[] delimiterChars = { '\r', '\n' };
 
@@ -241,7 +241,7 @@ namespace StartMenuDotWPF.Gui.Mail
                 }
 
                 // 折り返されたヘッダは1行に戻す
-                string[] splittedBuf = SepalateToMultiLine(recvBuf.Replace("\r\n ", " ").Replace("\r\n\t", "\t"));
+                string[] splittedBuf = SeparateToMultiLine(recvBuf.Replace("\r\n ", " ").Replace("\r\n\t", "\t"));
                 for (int j = 0; j < splittedBuf.Length; j++)
                 {
                     if (splittedBuf[j].ToLower().StartsWith("from:"))

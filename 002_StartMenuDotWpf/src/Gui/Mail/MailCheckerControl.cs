@@ -103,7 +103,7 @@ namespace StartMenuDotWPF.Gui.Mail
 
         #endregion
 
-        #region IWindowControl メンバ
+        #region IComponentController メンバ
 
         public void Tick(DateTime currentTime)
         {
@@ -262,9 +262,9 @@ namespace StartMenuDotWPF.Gui.Mail
         private List<Control> CreateMailSummaryButtons(MailAccount account)
         {
             List<Control> controls = new List<Control>();
-            foreach (var mails in account.mails)
+            foreach (var mail in account.mails)
             {
-                controls.Add(new MailSummaryButton { Caption = mails.sender, Description=mails.subject});
+                controls.Add(new MailSummaryButton { Caption = mail.sender, Description=mail.subject});
             }
             return controls;
         }

@@ -8,7 +8,7 @@ namespace StartMenuDotWPF.Gui.News
     public class NewsArticle : ICloneable
     {
         private string _title;
-        private string _parmaLink;
+        private string _permaLink;
         private string _description;
         private string _linkUrl;
         private DateTime _publishDate;
@@ -21,7 +21,7 @@ namespace StartMenuDotWPF.Gui.News
         /// <summary>
         /// パーマリンク
         /// </summary>
-        public string ParmaLink { get { return _parmaLink; } set { _parmaLink = value; } }
+        public string PermaLink { get { return _permaLink; } set { _permaLink = value; } }
 
         /// <summary>
         /// 記事の概要
@@ -51,7 +51,7 @@ namespace StartMenuDotWPF.Gui.News
                     Title = Title,
                     Description = Description,
                     LinkUrl = LinkUrl,
-                    ParmaLink = ParmaLink,
+                    PermaLink = PermaLink,
                     PublishDate = PublishDate
                 };
         }

@@ -76,7 +76,7 @@ namespace StartMenuDotWPF.Gui.News
                     Title = GetValue(item, "title") ?? "",
                     LinkUrl = link,
                     Description = GetValue(item, "description") ?? "",
-                    ParmaLink = guid ?? link,
+                    PermaLink = guid ?? link,
                     PublishDate = publishDate
                 });
             }

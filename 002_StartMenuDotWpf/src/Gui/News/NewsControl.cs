@@ -379,7 +379,7 @@ namespace StartMenuDotWPF.Gui.News
 
         private void ShowNewsUrl(NewsArticle target)
         {
-            if (target.ParmaLink != null)
+            if (target.PermaLink != null)
             {
                 Uri link;
                 if (Uri.TryCreate(target.LinkUrl, UriKind.Absolute, out link)

@@ -59,7 +59,7 @@ namespace StartMenuDotWPF.Gui.Preference
         }
 
         /// <summary>更新前のアカウントID。</summary>
-        public string PreviousAccountIDx
+        public string PreviousAccountID
         {
             get { return this._prevAccount.AccountID; }
         }
@@ -231,7 +231,7 @@ namespace StartMenuDotWPF.Gui.Preference
         {
             get
             {
-                return GetDelegateCommand( COMMAND_SAVE, SaveCommmandImpl );
+                return GetDelegateCommand( COMMAND_SAVE, SaveCommandImpl );
             }
         }
 
@@ -256,7 +256,7 @@ namespace StartMenuDotWPF.Gui.Preference
 
         #region [private] 命令発行処理
         /// <summary>保存、OK 命令。</summary>
-        private void SaveCommmandImpl()
+        private void SaveCommandImpl()
         {
             if( this.CloseDialogAction == null )
             {

@@ -150,19 +150,19 @@ public class PreferenceProc {
 
   private List<WindowModel> LoadWindows(XmlNode node) {
     Logger.PrintPush(LogLevel.VERBOSE, "LoadWindows");
-    WindowModel jumperModel = null;
+    WindowModel smallModel = null;
     WindowModel largeModel  = null;
     foreach(XmlNode windowNode in node.FindNodes("window")) {
       String windowName = windowNode.Attributes["name"];
       if("large" == windowName) {
         largeModel = this.LoadWindow(windowNode);
       } else if("small" == windowName) {
-        jumperModel = this.LoadWindow(windowNode);
+        smallModel = this.LoadWindow(windowNode);
       }
     }
     Logger.PrintPop();
     // index 0:small 1:large
-    return new List<WindowModel>() {jumperModel, largeModel};
+    return new List<WindowModel>() {smallModel, largeModel};
   }
 
   private WindowModel LoadWindow(XmlNode windowNode) {

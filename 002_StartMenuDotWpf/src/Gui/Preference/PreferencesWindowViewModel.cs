@@ -71,7 +71,7 @@ namespace StartMenuDotWPF.Gui.Preference
         private readonly string COMMAND_REMOVE_NEWS = "Command.RemoveNews";
 
         private readonly string COMMAND_SAVE_PREFERENCE = "Command.SavePreference";
-        private readonly string COMMAND_SAVE_ = "Command.Save";
+        private readonly string COMMAND_SAVE = "Command.Save";
         private readonly string COMMAND_CANCEL = "Command.Cancel";
 
         #endregion
@@ -302,11 +302,11 @@ namespace StartMenuDotWPF.Gui.Preference
             }
         }
 
-        private Action<bool> _CloseDialogAction;
+        private Action<bool> _closeDialogAction;
         public Action<bool> CloseDialogAction
         {
-            private get { return _CloseDialogAction; }
-            set { _CloseDialogAction = value; }
+            private get { return _closeDialogAction; }
+            set { _closeDialogAction = value; }
         }
 
         #region ListBox上のアイテムバインド
@@ -539,7 +539,7 @@ namespace StartMenuDotWPF.Gui.Preference
 
         #region ウインドウの設定Command
         /// <summary>
-        /// System.WindosAPICodePack.DialogCommon...を使用してBaseFolderの選択ダイアログを表示する。
+        /// Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialogを使用してBaseFolderの選択ダイアログを表示する。
         /// </summary>
         private void ShowBrowseBasepathDialog()
         {
@@ -930,7 +930,7 @@ namespace StartMenuDotWPF.Gui.Preference
 
         public DelegateCommand Save
         {
-            get { return GetDelegateCommand(COMMAND_SAVE_, SaveCommandImpl); }
+            get { return GetDelegateCommand(COMMAND_SAVE, SaveCommandImpl); }
         }
 
         public DelegateCommand Cancel

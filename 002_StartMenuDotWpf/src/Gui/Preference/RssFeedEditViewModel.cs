@@ -124,7 +124,7 @@ namespace StartMenuDotWPF.Gui.Preference {
 
     public DelegateCommand                                Save {
       get {
-        return GetDelegateCommand( COMMAND_SAVE, new Action( this.SaveCommmandImpl ) );
+        return GetDelegateCommand( COMMAND_SAVE, new Action( this.SaveCommandImpl ) );
       }
     }
 
@@ -139,7 +139,7 @@ namespace StartMenuDotWPF.Gui.Preference {
       CloseDialogAction = null;
     }
 
-    private void SaveCommmandImpl() {
+    private void SaveCommandImpl() {
       if (CloseDialogAction == null) {
         throw new InvalidOperationException( "Not Specify CloseDialogAction on AccountEditViewModel." );
       }
