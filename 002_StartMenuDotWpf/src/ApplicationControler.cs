@@ -175,7 +175,7 @@ namespace StartMenuDotWPF
 
 		private void InitializeLogger()
 		{
-			_logger = LoggerFactory.CreateLogger("lorvoFen.log.ConsoleLogger");
+			_logger = LoggerFactory.CreateLogger(LoggerName.ConsoleLogger);
 			_logger.ShowCurrentLine = true;
 			_logger.OutputLogLevel = new LogLevel[] { LogLevel.ERROR, LogLevel.WARN, LogLevel.INFO, LogLevel.DEBUG };
 		}

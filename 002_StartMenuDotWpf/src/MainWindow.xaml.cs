@@ -46,7 +46,7 @@ namespace StartMenuDotWPF
         private void Window_LocationChanged(object sender, EventArgs e)
         {
             Configuration config = ApplicationControler.Instance.ApplicationConfig;
-            config.Windows[0].Location = new Point(this.Left, this.Top);
+            config.Windows[(int) ApplicationControler.WindowTypeIndex.SmallWindow].Location = new Point(this.Left, this.Top);
         }
     }
 }

@@ -66,7 +66,7 @@ namespace lorvoFen.io {
         public NetworkStreamBuffer(int bufferSize) {
             buffer = new byte[bufferSize];
             DataSize = 0;
-            this.Logger = LoggerFactory.CreateLogger("lorvoFen.log.NullLogger");
+            this.Logger = LoggerFactory.CreateLogger(LoggerName.NullLogger);
         }
     }
 }

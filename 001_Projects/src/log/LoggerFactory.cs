@@ -5,9 +5,9 @@ namespace lorvoFen.log {
 
         public static ILogger CreateLogger(string loggerName) {
             switch (loggerName) {
-                case "lorvoFen.log.ConsoleLogger":
+                case LoggerName.ConsoleLogger:
                     return new ConsoleLogger();
-                case "lorvoFen.log.NullLogger":
+                case LoggerName.NullLogger:
                     return new NullLogger();
                 default:
                     throw new ArgumentException("Invalid logger name: \"" + loggerName + "\".");

@@ -45,7 +45,7 @@ namespace StartMenuDotWPF.Gui.Mail
 
         static MailCheckerProc()
         {
-            Logger = lorvoFen.log.LoggerFactory.CreateLogger("lorvoFen.log.ConsoleLogger");
+            Logger = lorvoFen.log.LoggerFactory.CreateLogger(LoggerName.ConsoleLogger);
             Logger.OutputLogLevel = new[] { 
                 LogLevel.DEBUG, LogLevel.INFO, LogLevel.WARN, LogLevel.ERROR
             };
@@ -220,7 +220,7 @@ namespace StartMenuDotWPF.Gui.Mail
             NetworkStreamBuffer streamBuffer = new NetworkStreamBuffer(RECEIVE_BUFFER_LENGTH);
 
             List<MailItem> items = new List<MailItem>();
-            ILogger logger = LoggerFactory.CreateLogger("lorvoFen.log.ConsoleLogger");
+            ILogger logger = LoggerFactory.CreateLogger(LoggerName.ConsoleLogger);
 
             for (int cnt = 1; cnt <= maxCount; cnt++)
             {

@@ -35,7 +35,7 @@ public class PreferenceProc {
   /// コンストラクタ
   /// </summary>
   public PreferenceProc() {
-    Logger = LoggerFactory.CreateLogger("lorvoFen.log.NullLogger");
+    Logger = LoggerFactory.CreateLogger(LoggerName.NullLogger);
   }
   #endregion
 
@@ -72,9 +72,9 @@ public class PreferenceProc {
                   MouseHook = false, 
                   StartMenuBasePath = Environment.
                       GetFolderPath(Environment.SpecialFolder.StartMenu), 
-                  MaxLevel = 3, 
+                  MaxLevel = Configuration.DEFAULT_MAX_LEVEL, 
                   BackGroundColor = 
-                      System.Windows.Media.Color.FromArgb(192, 0, 0, 0)
+                      Configuration.DEFAULT_BACKGROUND_COLOR
               },
           Windows  = 
               new System.Collections.Generic.List<WindowModel>() {
@@ -343,8 +343,8 @@ public class PreferenceProc {
     Logger.PrintPush(LogLevel.VERBOSE, "SaveWindows");
 
     writer.WriteStartElement("windows");
-    this.SaveWindow(windowModels[0], "small", writer);
-    this.SaveWindow(windowModels[1], "large", writer);
+    this.SaveWindow(windowModels[Configuration.WINDOW_INDEX_SMALL], "small", writer);
+    this.SaveWindow(windowModels[Configuration.WINDOW_INDEX_LARGE], "large", writer);
     writer.WriteEndElement();
     Logger.PrintPop();
   }
