@@ -190,8 +190,7 @@ namespace StartMenuDotWPF
 				XmlReader r = new XmlReader();
 
 				// 設定ファイルをロードする
-				XmlNode ret = r.LoadFromFile(Configuration.ConfigFileFullPath);
-				return ret;
+				return r.LoadFromFile(Configuration.ConfigFileFullPath);
 			}
 			catch (Exception e)
 			{
@@ -372,7 +371,7 @@ namespace StartMenuDotWPF
 				new GryphLabelButton()
 				{
 					LabelFont = new FontFamily("webdings"),
-					LabelString = new string('r', 1),
+					LabelString = "r",
 					Caption = "Exit",
 					OnClickEvent = () =>
 					{
@@ -386,7 +385,7 @@ namespace StartMenuDotWPF
 				new GryphLabelButton()
 				{
 					LabelFont = new FontFamily("webdings"),
-					LabelString = new string('2', 1),
+					LabelString = "2",
 					Caption = "Preferences...",
 					OnClickEvent = () =>
 					{

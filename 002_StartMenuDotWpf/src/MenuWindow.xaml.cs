@@ -269,7 +269,7 @@ namespace StartMenuDotWPF
                 };
                 menuItems.BackMenuItem = back;
 			}
-            lists.GroupDescriptions.Add( new PropertyGroupDescription() { Converter = menuItems as IValueConverter } );
+            lists.GroupDescriptions.Add( new PropertyGroupDescription() { Converter = menuItems } );
     	    this.menuList.ItemsSource = menuItems.Controls;
 
 			this.menuList.Focus();

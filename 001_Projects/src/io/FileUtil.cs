@@ -13,11 +13,9 @@ namespace lorvoFen.io {
         /// <param name="basePath">Base path configuration file path</param>
         /// <returns>Absolute Path</returns>
         public static string GetAbsolutePath(string relPath, string basePath) {
-            var u1 = new Uri(basePath);
-            var result = new Uri(u1, relPath);
-            var r0 = result.LocalPath;
-            var r1 = Uri.UnescapeDataString(r0).Replace('/', '\\');
-            return r1;
+            var baseUri = new Uri(basePath);
+            var result = new Uri(baseUri, relPath);
+            return Uri.UnescapeDataString(result.LocalPath).Replace('/', '\\');
         }
 
         /// <summary>
@@ -27,12 +25,10 @@ namespace lorvoFen.io {
         /// <param name="targetPath">target file</param>
         /// <returns>relative path from referencePath to targetFile</returns>
         public static string GetRelativePath(string basePath, string targetPath) {
-            var u1 = new Uri(basePath);
-            var u2 = new Uri(targetPath);
-            var result = u1.MakeRelativeUri(u2).ToString();
-            var r0 = result;
-            var r1 = Uri.UnescapeDataString(r0).Replace('/', '\\');
-            return r1;
+            var baseUri = new Uri(basePath);
+            var targetUri = new Uri(targetPath);
+            var result = baseUri.MakeRelativeUri(targetUri).ToString();
+            return Uri.UnescapeDataString(result).Replace('/', '\\');
         }
     }
 }

@@ -12,10 +12,10 @@ namespace lorvoFen.io {
                 int i;
                 var isCRLF = false;
                 for (i = 0; i < src.Length; i++) {
-                    if (src[i] == (byte)'\n') {
+                    if (src[i] == '\n') {
                         break;
-                    } else if (src[i] == (byte)'\r') {
-                        if (i + 1 < src.Length && src[i+1] == (byte)'\n') {
+                    } else if (src[i] == '\r') {
+                        if (i + 1 < src.Length && src[i+1] == '\n') {
                             isCRLF = true;
                         }
                         break;

@@ -308,9 +308,7 @@ namespace StartMenuDotWPF.Gui.Mail
             }
 
             System.Text.Encoding encoding = System.Text.Encoding.GetEncoding(50220);
-            string ret = encoding.GetString(message, 0, totalRead);
-
-            return ret;
+            return encoding.GetString(message, 0, totalRead);
         }
 
         private static void SendString(NetworkStream stream, string msg)

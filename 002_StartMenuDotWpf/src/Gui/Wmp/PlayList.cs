@@ -89,8 +89,7 @@ namespace StartMenuDotWPF.Gui.Wmp
                     {
                         if (PlayMedia.IsSupported(media))
                         {
-                            PlayMedia paramMedia = new PlayMedia(media);
-                            this.MediaList.Add(paramMedia);
+                            this.MediaList.Add(new PlayMedia(media));
                         }
                     }
                 }

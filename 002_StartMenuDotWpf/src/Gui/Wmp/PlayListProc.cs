@@ -20,7 +20,7 @@ namespace StartMenuDotWPF.Gui.Wmp
         /// <param name="taskScheduler"></param>
         public static void LoadPlayLists(TaskScheduler taskScheduler, Action<List<PlayList>> endAction)
         {
-            var t = Task<List<PlayList>>.Factory.StartNew(() =>
+            Task<List<PlayList>>.Factory.StartNew(() =>
                 {
                     List<FileInfo> fileInfos = FindPlayListFiles();
                     List<PlayList> playLists = new List<PlayList>();
