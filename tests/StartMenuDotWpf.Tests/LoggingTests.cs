@@ -7,7 +7,7 @@ namespace StartMenuDotWpf.Tests
 {
     public class LoggingTests
     {
-        private static string CaptureConsole(Action action)
+        internal static string CaptureConsole(Action action)
         {
             TextWriter original = Console.Out;
             StringWriter writer = new StringWriter();

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using lorvoFen.log;
 using lorvoFen.xml;
 using Xunit;
 
@@ -41,6 +43,20 @@ namespace StartMenuDotWpf.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void EmptyElementsCloseTheirLogNestingAndNodesFormatTheirContent()
+        {
+            ILogger logger = LoggerFactory.CreateLogger(LoggerName.ConsoleLogger);
+            logger.OutputLogLevel = new[] { LogLevel.DEBUG };
+            XmlNode root = null;
+            string[] lines = LoggingTests.CaptureConsole(() =>
+                root = new XmlReader { Logger = logger }.LoadFromString("<a><b/><c>x</c></a>"))
+                .Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            Assert.EndsWith(LoggerPrefix.EndPrefix + "Load Node \"a\"", lines[^1]);
+
+            Assert.Equal("{a {b }{c x}}", $"{root}");
         }
 
         [Fact]

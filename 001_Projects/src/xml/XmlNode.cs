@@ -110,7 +110,7 @@ namespace lorvoFen.xml {
             return nodes;
         }
 
-        public string ToString() {
+        public override string ToString() {
             var sb = new StringBuilder();
             sb.Append("{").Append(Name).Append(" ");
             if (0 < Attributes.Count) {

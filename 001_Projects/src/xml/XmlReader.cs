@@ -122,6 +122,7 @@ namespace lorvoFen.xml
             if (reader.IsStartElement() && reader.IsEmptyElement)
             {
                 this.Logger.Print(LogLevel.DEBUG, node.Name + "is empty element.");
+                this.Logger.PrintPop();
                 return node;
             }
 
