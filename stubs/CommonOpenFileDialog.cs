@@ -1,6 +1,8 @@
 // Stand-in for Microsoft.WindowsAPICodePack.Dialogs (the Windows API Code Pack), which no package
 // registry serves: just what PreferencesWindowViewModel.ShowBrowseBasepathDialog uses. The folder
-// picking is handed to WinForms' FolderBrowserDialog.
+// picking is handed to WinForms' FolderBrowserDialog, which is disposed at once, so Dispose has
+// nothing left to release.
+using System;
 using System.Windows.Forms;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
@@ -11,7 +13,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         Cancel
     }
 
-    public class CommonOpenFileDialog
+    public class CommonOpenFileDialog : IDisposable
     {
         public bool EnsureReadOnly { get; set; }
         public bool IsFolderPicker { get; set; }
@@ -29,6 +31,10 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
                 FileName = dialog.SelectedPath;
                 return CommonFileDialogResult.Ok;
             }
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

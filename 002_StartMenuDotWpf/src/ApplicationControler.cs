@@ -643,15 +643,16 @@ namespace StartMenuDotWPF
 				_menuWindow.Width = ApplicationConfig.MenuSize.Width;
 				_menuWindow.Height = ApplicationConfig.MenuSize.Height;
 			}
+			// 表示（表示してから画面の拡大率が分かる）
+			_menuWindow.Show();
+
 			// 指定座標が収まるスクリーンを取得し
-			var scr = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(x, y));
+			var scr = System.Windows.Forms.Screen.FromPoint(Scaling.GetScaledPoint(_menuWindow, new System.Drawing.Point(x, y), true));
 
 			// そのスクリーンのワーキングエリアに合わせて表示位置を決定
-			_menuWindow.Left = (scr.WorkingArea.Right - x) >= _menuWindow.Width ? x : x - _menuWindow.Width;
-			_menuWindow.Top = (scr.WorkingArea.Bottom - y) >= _menuWindow.Height ? y : y - _menuWindow.Height;
-
-			// 表示
-			_menuWindow.Show();
+			System.Drawing.Point next = Scaling.GetScaledPoint(_menuWindow, new System.Drawing.Point(scr.WorkingArea.Right, scr.WorkingArea.Bottom));
+			_menuWindow.Left = (next.X - x) >= _menuWindow.Width ? x : x - _menuWindow.Width;
+			_menuWindow.Top = (next.Y - y) >= _menuWindow.Height ? y : y - _menuWindow.Height;
 
 			// フォーカスをウィンドウに設定
 			_menuWindow.menuList.Focus();
@@ -786,7 +787,10 @@ namespace StartMenuDotWPF
 						{
 							System.Diagnostics.Process.Start(btn.TargetPath);
 						}
-						catch (Exception) { }
+						catch (Exception e)
+						{
+							MessageBox.Show(e.Message, btn.Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
+						}
 					};
 					ret.Add(btn);
 				}
@@ -819,7 +823,7 @@ namespace StartMenuDotWPF
 			// XXX.lnkの場合は拡張子を除いて名前を設定
 			if (targetFile is FileInfo && targetFile.Name.EndsWith(".lnk"))
 			{
-				target.Caption = targetFile.Name.Substring(0, targetFile.Name.IndexOf(".lnk"));
+				target.Caption = targetFile.Name.Substring(0, targetFile.Name.LastIndexOf(".lnk"));
 			}
 			else
 			{

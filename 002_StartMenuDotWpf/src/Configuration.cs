@@ -247,9 +247,10 @@ namespace StartMenuDotWPF
                 throw new IOException("Directory \"" + fi.Directory + "\" create failed.", e);
             }
 
+            XmlTextWriter sw = null;
             try
             {
-                XmlTextWriter sw = new XmlTextWriter(filePath, Encoding.UTF8);
+                sw = new XmlTextWriter(filePath, Encoding.UTF8);
                 // 整形フォーマット
                 sw.Formatting = Formatting.Indented;
                 // ドキュメント
@@ -296,6 +297,13 @@ namespace StartMenuDotWPF
             catch (IOException e)
             {
                 throw new IOException("Configuration file \"" + filePath + "\" save failed.", e);
+            }
+            finally
+            {
+                if (sw != null)
+                {
+                    sw.Close();
+                }
             }
         }
         private void SaveWindowSettings(XmlTextWriter writer, string id, WindowStartup wnd)

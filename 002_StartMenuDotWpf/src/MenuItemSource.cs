@@ -19,7 +19,7 @@ namespace StartMenuDotWPF {
     public MenuItemSource(FileInfo fileInfo) {
       FullPath = fileInfo.FullName;
       if (fileInfo.Name.EndsWith( ".lnk" )) {
-        Caption = fileInfo.Name.Substring( 0, fileInfo.Name.IndexOf( ".lnk" ) );
+        Caption = fileInfo.Name.Substring( 0, fileInfo.Name.LastIndexOf( ".lnk" ) );
       } else {
         Caption = fileInfo.Name;
       }

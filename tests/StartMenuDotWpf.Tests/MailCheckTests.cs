@@ -30,7 +30,8 @@ namespace StartMenuDotWpf.Tests
         public void CheckMailReadsHeadersAndMarksOnlyNewMessages()
         {
             using Pop3TestServer server = new Pop3TestServer();
-            server.Messages.Add(new Pop3TestServer.Message("uid-1", "Alice <alice@example.com>", "Hello"));
+            // a header line that ends with a period may end a read, but not the reply
+            server.Messages.Add(new Pop3TestServer.Message("uid-1", "Alice <alice@example.com>", "Hello."));
             // a long subject folds onto a second line as a second encoded word: "テス" + "ト"
             server.Messages.Add(new Pop3TestServer.Message("uid-2", "Bob <bob@example.com>", FoldedSubject));
             MailAccount account = Account(server.Port);
@@ -38,12 +39,19 @@ namespace StartMenuDotWpf.Tests
             Assert.Equal(MailCheckResult.SUCCEEDED, Check(account));
             Assert.Equal(new[] { "uid-1", "uid-2" }, account.mails.Select(m => m.uidl));
             Assert.Equal(new[] { "Alice <alice@example.com>", "Bob <bob@example.com>" }, account.mails.Select(m => m.sender));
-            Assert.Equal(new[] { "Hello", "テスト" }, account.mails.Select(m => m.subject));
+            Assert.Equal(new[] { "Hello.", "テスト" }, account.mails.Select(m => m.subject));
             Assert.All(account.mails, m => Assert.True(m.newMail));
 
             server.Messages.Add(new Pop3TestServer.Message("uid-3", "Carol <carol@example.com>", "Report"));
             Assert.Equal(MailCheckResult.SUCCEEDED, Check(account));
             Assert.Equal(new[] { false, false, true }, account.mails.Select(m => m.newMail));
+
+            // a check that fails partway keeps the list it had, so the next one finds nothing new
+            server.RefuseUidl = "uid-3";
+            Assert.Equal(MailCheckResult.GET_UIDL_FAILED, Check(account));
+            server.RefuseUidl = null;
+            Assert.Equal(MailCheckResult.SUCCEEDED, Check(account));
+            Assert.Equal(new[] { false, false, false }, account.mails.Select(m => m.newMail));
         }
 
         [Fact]
@@ -74,12 +82,14 @@ namespace StartMenuDotWpf.Tests
         {
             using (Pop3TestServer server = new Pop3TestServer())
             {
-                server.Messages.Add(new Pop3TestServer.Message("uid-1", "Alice <alice@example.com>", FoldedSubject));
+                server.Messages.Add(new Pop3TestServer.Message("uid-1", "Alice <alice@example.com>", "Hello."));
+                server.Messages.Add(new Pop3TestServer.Message("uid-2", "Bob <bob@example.com>", FoldedSubject));
                 MailAccount received = RunThreadProc(Account(server.Port));
 
                 Assert.NotNull(received);
                 Assert.True(received.previousResult);
-                Assert.Equal("テスト", Assert.Single(received.mails).subject);
+                Assert.Equal(new[] { "uid-1", "uid-2" }, received.mails.Select(m => m.uidl));
+                Assert.Equal(new[] { "Hello.", "テスト" }, received.mails.Select(m => m.subject));
                 Assert.True(received.HasNewMail());
             }
 

@@ -4,13 +4,14 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace StartMenuDotWpf.Tests
 {
     /// <summary>
     /// A POP3 server on 127.0.0.1 for the mail checker tests: USER, PASS, STAT, UIDL, TOP and QUIT
-    /// over the messages it holds, one response per command.
+    /// over the messages it holds, one response per command (TOP's end line sent apart).
     /// </summary>
     internal sealed class Pop3TestServer : IDisposable
     {
@@ -21,6 +22,7 @@ namespace StartMenuDotWpf.Tests
         public List<Message> Messages { get; } = new List<Message>();
         public bool RefusePass { get; set; }
         public bool RefuseStat { get; set; }
+        public string RefuseUidl { get; set; }
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
         public Pop3TestServer()
@@ -88,11 +90,15 @@ namespace StartMenuDotWpf.Tests
                                 break;
                             case "UIDL":
                                 int index = int.Parse(parts[1]);
-                                Send("+OK " + index + " " + Messages[index - 1].Uidl);
+                                string uidl = Messages[index - 1].Uidl;
+                                Send(uidl == RefuseUidl ? "-ERR unavailable" : "+OK " + index + " " + uidl);
                                 break;
                             case "TOP":
                                 Message message = Messages[int.Parse(parts[1]) - 1];
-                                Send("+OK\r\nFrom: " + message.From + "\r\nSubject: " + message.Subject + "\r\n\r\n.");
+                                Send("+OK\r\nFrom: " + message.From + "\r\nSubject: " + message.Subject);
+                                // the end line comes in a later read, as it may from any server
+                                Thread.Sleep(100);
+                                Send("\r\n.");
                                 break;
                             case "QUIT":
                                 Send("+OK bye");

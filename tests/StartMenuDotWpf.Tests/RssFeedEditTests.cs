@@ -26,5 +26,17 @@ namespace StartMenuDotWpf.Tests
             Assert.Contains("CanSave", raised);
             Assert.False(vm.CanSave);
         }
+
+        [Fact]
+        public void ChoosingReloadHoursNotifiesTheSelection()
+        {
+            RssFeedEditViewModel vm = new RssFeedEditViewModel();
+            List<string> raised = new List<string>();
+            vm.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+
+            vm.SelectedRefreshHours = new List<int> { 8 };
+
+            Assert.Contains("SelectedRefreshHours", raised);
+        }
     }
 }

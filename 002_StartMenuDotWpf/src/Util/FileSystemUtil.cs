@@ -81,8 +81,9 @@ namespace StartMenuDotWPF.Util
                         {
                             Process.Start(btn.TargetPath);
                         }
-                        catch (Exception)
+                        catch (Exception e)
                         {
+                            MessageBox.Show(e.Message, btn.Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                         }
                     };
                     ret.Add(btn);

@@ -17,7 +17,7 @@ namespace StartMenuDotWPF.Util {
     public static void SetMenuItemLabel(MenuItemButton target, FileSystemInfo targetFile) {
       target.TargetPath = targetFile.FullName;
       if (FileSystemInfoUtil.IsShortcut( targetFile )) {
-        target.Caption = targetFile.Name.Substring( 0, targetFile.Name.IndexOf( ".lnk" ) );
+        target.Caption = targetFile.Name.Substring( 0, targetFile.Name.LastIndexOf( ".lnk" ) );
       } else {
         target.Caption = targetFile.Name;
       }

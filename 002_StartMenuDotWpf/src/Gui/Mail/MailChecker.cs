@@ -286,7 +286,7 @@ namespace StartMenuDotWPF.Gui.Mail
             System.Text.Encoding encoding = System.Text.Encoding.GetEncoding(50220);
             readByte = stream.Read(buf, 0, BUFFER_LENGTH);
             ret.Append(encoding.GetString(buf, 0, readByte));
-            while (!ret.ToString().EndsWith(".\r\n") && readByte > 0)
+            while (!ret.ToString().EndsWith("\r\n.\r\n") && readByte > 0)
             {
                 readByte = stream.Read(buf, 0, BUFFER_LENGTH);
                 ret.Append(encoding.GetString(buf, 0, readByte));

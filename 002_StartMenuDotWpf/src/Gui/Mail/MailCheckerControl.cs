@@ -78,7 +78,7 @@ namespace StartMenuDotWPF.Gui.Mail
                     if (_accounts[accountId].large != null)
                     {
                         throw new WindowInitializeException(
-                            string.Format("Account {0} already show on Large window", key));
+                            string.Format("Account {0} already show on Large window", accountId));
                     }
                     var largeAccountInfo = _accounts[accountId];
                     var retLarge = new MailCheckControlLarge();
@@ -90,7 +90,7 @@ namespace StartMenuDotWPF.Gui.Mail
                     if (_accounts[accountId].small != null)
                     {
                         throw new WindowInitializeException(
-                            string.Format("Account {0} already show on Small window", key));
+                            string.Format("Account {0} already show on Small window", accountId));
                     }
                     var retSmall = new MailCheckControlSmall();
                     retSmall.MouseRightButtonUp += (sender, e) => OnShowMenu(sender);

@@ -112,7 +112,7 @@ namespace StartMenuDotWPF.Gui.Mail
                             // 古い受信情報の保存
 
                             List<MailItem> currentMails = account.mails;
-                            account.mails = new List<MailItem>();
+                            List<MailItem> mails = new List<MailItem>();
 
                             // メール情報の取得
 
@@ -142,10 +142,12 @@ namespace StartMenuDotWPF.Gui.Mail
                                 item.sender = FindHeader("from", headers);
                                 item.subject = FindHeader("subject", headers);
 
-                                account.mails.Add(item);
+                                mails.Add(item);
                             }
 
-                            CheckNewMail(currentMails, account.mails);
+                            // 全件取れた時だけ差し替える（途中で失敗したら古い一覧のまま）
+                            CheckNewMail(currentMails, mails);
+                            account.mails = mails;
 
                             return MailCheckResult.SUCCEEDED;
                         }
@@ -166,12 +168,14 @@ namespace StartMenuDotWPF.Gui.Mail
 
                 task.ContinueWith((result) => 
                 {
+                    selfClient.Close();
                     endAction(result.Exception == null ? result.Result : MailCheckResult.CONNECTION_FAILED);
                 });
 
             }
             catch (Exception)
             {
+                selfClient.Close();
                 endAction(MailCheckResult.CONNECTION_FAILED);
             }
         }
@@ -383,7 +387,7 @@ namespace StartMenuDotWPF.Gui.Mail
 
             // TOPの受信
 
-            string response = NetworkStreamUtil.ReceiveMultiLineString(stream, ref streamBuffer, ".\r\n");
+            string response = NetworkStreamUtil.ReceiveMultiLineString(stream, ref streamBuffer, "\r\n.\r\n");
             logger.Print(LogLevel.ERROR, string.Format("RECV>{0}", response));
 
             // 失敗していれば-で始まるので

@@ -57,7 +57,7 @@ namespace StartMenuDotWPF.Gui.News
                             {
                                 if (this._newsInfo[feedID].large != null)
                                 {
-                                    throw new WindowInitializeException(string.Format("Feed {0} already show on Large window", key));
+                                    throw new WindowInitializeException(string.Format("Feed {0} already show on Large window", feedID));
                                 }
 
                                 NewsInfo news = this._newsInfo[feedID].news;
@@ -79,7 +79,7 @@ namespace StartMenuDotWPF.Gui.News
                             {
                                 if (this._newsInfo[feedID].small != null)
                                 {
-                                    throw new WindowInitializeException(string.Format("Feed {0} already show on Small window", key));
+                                    throw new WindowInitializeException(string.Format("Feed {0} already show on Small window", feedID));
                                 }
 
                                 NewsInfo news = this._newsInfo[feedID].news;

@@ -150,9 +150,10 @@ public class PreferenceProc {
 
   private List<WindowModel> LoadWindows(XmlNode node) {
     Logger.PrintPush(LogLevel.VERBOSE, "LoadWindows");
-    WindowModel smallModel = null;
-    WindowModel largeModel  = null;
-    foreach(XmlNode windowNode in node.FindNodes("window")) {
+    // 無いウィンドウは既定の設定（表示する）にしておく
+    WindowModel smallModel = new WindowModel { Visible = true };
+    WindowModel largeModel  = new WindowModel { Visible = true };
+    foreach(XmlNode windowNode in (null == node) ? new List<XmlNode>() : node.FindNodes("window")) {
       String windowName = windowNode.Attributes["name"];
       if("large" == windowName) {
         largeModel = this.LoadWindow(windowNode);
@@ -220,7 +221,7 @@ public class PreferenceProc {
     Logger.PrintPush(LogLevel.VERBOSE, "LoadAccounts");
     Dictionary<String, AccountModel> accountMap 
             = new Dictionary<String, AccountModel>();
-    foreach(XmlNode accountNode in node.FindNodes("account")) {
+    foreach(XmlNode accountNode in (null == node) ? new List<XmlNode>() : node.FindNodes("account")) {
       AccountModel account = this.LoadAccount(accountNode);
       accountMap.Add(account.AccountID, account);
     }
@@ -252,7 +253,7 @@ public class PreferenceProc {
     Logger.PrintPush(LogLevel.VERBOSE, "LoadRssFeeds");
     Dictionary<String, RssModel> rssMap 
             = new Dictionary<String, RssModel>();
-    foreach(XmlNode rssNode in node.FindNodes("rss")) {
+    foreach(XmlNode rssNode in (null == node) ? new List<XmlNode>() : node.FindNodes("rss")) {
       RssModel rss = this.LoadRss(rssNode);
       rssMap.Add(rss.RssID, rss);
     }
@@ -296,8 +297,9 @@ public class PreferenceProc {
               "Directory \"" + saveFile.Directory + "\" create failed.", ioe);
     }
 
+    System.Xml.XmlTextWriter writer = null;
     try {
-      System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter(
+      writer = new System.Xml.XmlTextWriter(
               filePath, System.Text.Encoding.UTF8);
       writer.Formatting = System.Xml.Formatting.Indented;
       writer.WriteStartDocument(true);
@@ -310,6 +312,9 @@ public class PreferenceProc {
       writer.WriteEndDocument();
       writer.Close();
     } finally {
+      if(null != writer) {
+        writer.Close();
+      }
       Logger.PrintPop();
     }
   }

@@ -543,14 +543,16 @@ namespace StartMenuDotWPF.Gui.Preference
         /// </summary>
         private void ShowBrowseBasepathDialog()
         {
-            CommonOpenFileDialog dialog = new CommonOpenFileDialog();
-            dialog.EnsureReadOnly = true;
-            dialog.IsFolderPicker = true;
-            dialog.AllowNonFileSystemItems = false;
-
-            if (dialog.ShowDialog() == CommonFileDialogResult.Ok)
+            using (CommonOpenFileDialog dialog = new CommonOpenFileDialog())
             {
-                StartmenuBasePath = dialog.FileName;
+                dialog.EnsureReadOnly = true;
+                dialog.IsFolderPicker = true;
+                dialog.AllowNonFileSystemItems = false;
+
+                if (dialog.ShowDialog() == CommonFileDialogResult.Ok)
+                {
+                    StartmenuBasePath = dialog.FileName;
+                }
             }
         }
 

@@ -8,7 +8,7 @@ namespace StartMenuDotWPF.Gui.Preference {
     private readonly string                               PROPERTY_FEED_ID        = "FeedID";
     private readonly string                               PROPERTY_TITLE          = "Title";
     private readonly string                               PROPERTY_URL            = "URL";
-    private readonly string                               PROPERTY_REFRESH_HOURS  = "RefreshHours";
+    private readonly string                               PROPERTY_REFRESH_HOURS  = "SelectedRefreshHours";
     private readonly string                               PROPERTY_VALID_SAVE     = "CanSave";
     private readonly List<string>                         REFRESH_HOURS           = new List<string> { "00:15", "01:15", "02:15", "03:15", "04:15", "05:15", "06:15", "07:15", "08:15", "09:15", "10:15", "11:15", "12:15", "13:15", "14:15", "15:15", "16:15", "17:15", "18:15", "19:15", "20:15", "21:15", "22:15", "23:15" };
 
