@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.WindowsAPICodePack.Dialogs (the Windows API Code Pack), which no package
 // registry serves: just what PreferencesWindowViewModel.ShowBrowseBasepathDialog uses. The folder
-// picking is handed to WinForms' FolderBrowserDialog, which is disposed at once, so Dispose has
-// nothing left to release.
+// picking is handed to WinForms' FolderBrowserDialog, held until Dispose as the real dialog holds
+// its native one.
 using System;
 using System.Windows.Forms;
 
@@ -20,21 +20,21 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public bool AllowNonFileSystemItems { get; set; }
         public string FileName { get; private set; }
 
+        private readonly FolderBrowserDialog _dialog = new FolderBrowserDialog();
+
         public CommonFileDialogResult ShowDialog()
         {
-            using (FolderBrowserDialog dialog = new FolderBrowserDialog())
+            if (_dialog.ShowDialog() != DialogResult.OK)
             {
-                if (dialog.ShowDialog() != DialogResult.OK)
-                {
-                    return CommonFileDialogResult.Cancel;
-                }
-                FileName = dialog.SelectedPath;
-                return CommonFileDialogResult.Ok;
+                return CommonFileDialogResult.Cancel;
             }
+            FileName = _dialog.SelectedPath;
+            return CommonFileDialogResult.Ok;
         }
 
         public void Dispose()
         {
+            _dialog.Dispose();
         }
     }
 }
